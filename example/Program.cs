@@ -150,13 +150,13 @@ public static class Program
         var message = Panel("message", 0f);
         Add<TutorialSceneManager>(Obj("TutorialSceneManager"), Round(
             ("messageArea", message.GetComponent<CanvasGroup>()),
-            ("messageText", Text("messageText", 1f, message.transform)),
+            ("messageText", Text("messageText", message.transform)),
             ("fingerSprite", Add<SpriteRenderer>(Obj("finger"), ("color", Color.clear))),
             ("fingerStart", Obj("fingerStart", 0f, -2f).transform),
             ("fingerEnd", Obj("fingerEnd", 3f, -2f).transform),
             ("followerPositionsParent", Markers("followerPositions", new Vector2(6f, 6f), new Vector2(-6f, 6f), new Vector2(0f, -8f)).transform),
             ("EnemyPositionsParent", Markers("enemyPositions", new Vector2(10f, -4f), new Vector2(-10f, -4f)).transform),
-            ("statusText", Text("status", 1f)),
+            ("statusText", Text("status")),
             ("titleText", Add<Text>(Obj("title"), ("text", "Title"), ("color", Color.clear))),
             ("cover", Add<Cover>(Panel("cover", 0f)))));
     }
@@ -168,9 +168,9 @@ public static class Program
             ("resultView", Add<ResultView>(result,
                 ("nextButton", Button("next")),
                 ("titleButton", Button("title")),
-                ("distanceText", Text("distance", 1f, result.transform)),
-                ("durationText", Text("duration", 1f, result.transform)),
-                ("followerCountText", Text("followers", 1f, result.transform))))));
+                ("distanceText", Text("distance", result.transform)),
+                ("durationText", Text("duration", result.transform)),
+                ("followerCountText", Text("followers", result.transform))))));
         Add<Cover>(Panel("cover", 1f));
         Markers("EnemyPositions", EnemyMarkers).AddComponent<EnemyPositions>();
     }
@@ -192,7 +192,7 @@ public static class Program
             ("enemyPrefab", enemy.AddComponent<EnemyBehaviour>()),
             ("targetLightPrefab", targetLight.AddComponent<TargetLight>()),
             ("followerPrefab", follower.AddComponent<FollowerBehaviour>()),
-            ("followerCountText", Text("followerCount", 1f)),
+            ("followerCountText", Text("followerCount")),
         }.Concat(fields).ToArray();
     }
 
@@ -220,8 +220,7 @@ public static class Program
 
     private static Button Button(string name) => Obj(name).AddComponent<Button>();
 
-    private static Text Text(string name, float alpha, Transform parent = null) =>
-        Add<Text>(Obj(name, parent: parent), ("color", new Color(1f, 1f, 1f, alpha)));
+    private static Text Text(string name, Transform parent = null) => Obj(name, parent: parent).AddComponent<Text>();
 
     // Serialized fields, set as the editor would.
     private static T Add<T>(GameObject gameObject, params (string, object)[] fields) where T : Component, new()

@@ -387,13 +387,14 @@ public static class Engine
     {
         frame++;
         var behaviours = live.SelectMany(it => it.components).OfType<MonoBehaviour>().ToArray();
+        var running = routines.ToArray();
         foreach (var behaviour in behaviours.Where(it => !it.started))
         {
             behaviour.started = true;
             if (!behaviour.gameObject.destroyed && Send(behaviour, "Start") is IEnumerator start) behaviour.StartCoroutine(start);
         }
         foreach (var behaviour in behaviours.Where(it => it.started && !it.gameObject.destroyed)) Send(behaviour, "Update");
-        foreach (var coroutine in routines.ToArray())
+        foreach (var coroutine in running)
         {
             if (coroutine.owner.gameObject.destroyed) coroutine.stack.Clear();
             else Step(coroutine);
